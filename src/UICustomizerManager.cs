@@ -1023,6 +1023,13 @@ namespace InscryptionUICustomizer
         public void ReloadFromDisk()
         {
             if (sceneConfig == null) return;
+            // Unsaved moves and scales are undone first; a reloaded state without them would
+            // leave the element where the discarded edit put it.
+            foreach (MenuTarget t in targets)
+            {
+                UIOverride old = t.transform.GetComponent<UIOverride>();
+                if (old != null) old.ResetToBase();
+            }
             ConfigStore.Reload(sceneName);
             sceneConfig = ConfigStore.Get(sceneName);
             targets = TargetScanner.Scan();
