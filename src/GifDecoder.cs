@@ -15,7 +15,7 @@ namespace InscryptionUICustomizer
     // 单帧：已合成好全屏 RGBA 像素 + 延迟
     public class GifFrame
     {
-        public Color32[] Pixels; // 长度 = Width * Height，行优先
+        public Color32[] Pixels; // 长度 = Width * Height，行优先，自下而上（与 Texture2D.SetPixels32 一致）
         /// <summary>
         /// Milliseconds, taken as the GIF's centisecond delay times ten, or 100 when the file gives
         /// zero or no delay.
@@ -217,8 +217,9 @@ namespace InscryptionUICustomizer
                         {
                             int c = canvas[i];
                             // Splits the packed ARGB int into Color32's r, g, b, a order; e.g.
-                            // 0xFF102030 becomes (0x10, 0x20, 0x30, 0xFF).
-                            frame.Pixels[i] = new Color32((byte)((c >> 16) & 0xFF), (byte)((c >> 8) & 0xFF), (byte)(c & 0xFF), (byte)((c >> 24) & 0xFF));
+                            // 0xFF102030 becomes (0x10, 0x20, 0x30, 0xFF). Rows are flipped, since
+                            // the canvas starts at the top and a texture at the bottom.
+                            frame.Pixels[(screenH - 1 - i / screenW) * screenW + i % screenW] = new Color32((byte)((c >> 16) & 0xFF), (byte)((c >> 8) & 0xFF), (byte)(c & 0xFF), (byte)((c >> 24) & 0xFF));
                         }
                         result.Frames.Add(frame);
 
