@@ -71,9 +71,11 @@ namespace DiskCardGame
         }
     }
 
-    /// <summary>The game's own pointer, drawn as a sprite.</summary>
+    /// <summary>The game's own pointer, drawn as a sprite in place of the system cursor.</summary>
     public class InteractionCursor : MonoBehaviour
     {
+        private void OnEnable() { UnityEngine.Cursor.visible = false; }
+
         public void SetEnabled(bool on) { enabled = on; }
         public void SetHidden(bool hidden) { gameObject.SetActive(!hidden); }
     }
