@@ -1,5 +1,4 @@
 using System.IO;
-using InscryptionUICustomizer;
 using Xunit;
 
 namespace UICustomizer.Tests
@@ -16,7 +15,6 @@ namespace UICustomizer.Tests
             Assert.True(File.Exists(Path.Combine(Play.ScenesFolder(game), "Start.json")));
             Assert.Contains("card:NewGame\tStartScreen/StartMenu/MenuCard_NewGame\t1\t1.5\t", File.ReadAllText(Path.Combine(Play.ScenesFolder(game), "Start.elements.txt")));
 
-            ConfigStore.Reload("Start"); // a new game process starts with an empty cache
             string second;
             Play.Start(game, out second, "wait 5", "show StartMenu/MenuCard_NewGame", "quit");
             Assert.Contains("StartScreen/StartMenu/MenuCard_NewGame active=True pos=(1.5, -0.3, 0)", second);
