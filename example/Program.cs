@@ -65,6 +65,16 @@ namespace Example
             int space = line.IndexOf(' ');
             string cmd = space < 0 ? line : line.Substring(0, space);
             string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            try { return Run(cmd, rest); }
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+            {
+                Console.WriteLine("bad arguments: " + line);
+                return true;
+            }
+        }
+
+        private bool Run(string cmd, string rest)
+        {
             switch (cmd)
             {
                 case "frames": EngineHost.RunFrames(int.Parse(rest, CultureInfo.InvariantCulture)); break;
