@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using InscryptionUICustomizer;
 using UnityEngine;
@@ -18,8 +17,7 @@ namespace UICustomizer.Tests
         public void Backdrop_ReservesTheParticleSlotBelowButtons_AndFitsA4By2_25ViewWithoutACamera()
         {
             string game = Play.NewGameFolder();
-            Directory.CreateDirectory(Play.BackgroundsFolder(game));
-            File.WriteAllBytes(Path.Combine(Play.BackgroundsFolder(game), "a.png"), Images.Png(40, 20, 1, 2, 3, 255));
+            Play.AddBackground(game, "a.png", Images.Png(40, 20, 1, 2, 3, 255));
             string output;
             Play.Start(game, out output, "scene Custom");
             Sprite("Screens/Backdrop", 9);

@@ -10,8 +10,7 @@ namespace UICustomizer.Tests
         public void SavedLayoutComesBack_AtTheNextStartAndSceneLoad_AndIsReassertedEveryFrame()
         {
             string game = Play.NewGameFolder();
-            Directory.CreateDirectory(Play.BackgroundsFolder(game));
-            File.WriteAllBytes(Path.Combine(Play.BackgroundsFolder(game), "a.png"), Images.Png(4, 2, 9, 9, 9, 255));
+            Play.AddBackground(game, "a.png", Images.Png(4, 2, 9, 9, 9, 255));
             string first;
             Play.Start(game, out first, "wait 1", "key F8", "frames 2", "click 下一个", "slide 位置 X 1.5", "click 保存", "show StartMenu", "key F8",
                 "key F8", "type 编号 1", "click 选择", "key F8",

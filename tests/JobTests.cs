@@ -148,9 +148,8 @@ namespace UICustomizer.Tests
         public void Backdrop_PickedByNumber_CycledFittedFadedHiddenAndCleared()
         {
             string game = Play.NewGameFolder();
-            Directory.CreateDirectory(Play.BackgroundsFolder(game));
-            File.WriteAllBytes(Path.Combine(Play.BackgroundsFolder(game), "a.png"), Images.Png(40, 20, 200, 10, 10, 255));
-            File.WriteAllBytes(Path.Combine(Play.BackgroundsFolder(game), "b.png"), Images.Png(10, 10, 10, 200, 10, 255));
+            Play.AddBackground(game, "a.png", Images.Png(40, 20, 200, 10, 10, 255));
+            Play.AddBackground(game, "b.png", Images.Png(10, 10, 10, 200, 10, 255));
             var host = Play.Editing(game, "type 编号 3", "click 选择");
             Assert.Contains("请输入 1 到 2 之间的编号", Play.PanelText());
             Play.Run(host, "type 编号 1", "click 选择");
@@ -185,11 +184,10 @@ namespace UICustomizer.Tests
         public void AnimatedBackdrop_ShowsTheGifUprightAndAdvancesAfterTheFrameDelay()
         {
             string game = Play.NewGameFolder();
-            Directory.CreateDirectory(Play.BackgroundsFolder(game));
             byte[] palette = { 255, 0, 0, 0, 255, 0, 0, 0, 255, 255, 255, 255 };
             var first = new Images.GifFrame { W = 2, H = 2, DelayCs = 10, Indices = new byte[] { 0, 0, 1, 1 } };
             var second = new Images.GifFrame { W = 2, H = 2, DelayCs = 10, Indices = new byte[] { 2, 2, 2, 2 } };
-            File.WriteAllBytes(Path.Combine(Play.BackgroundsFolder(game), "anim.gif"), Images.Gif(2, 2, palette, first, second));
+            Play.AddBackground(game, "anim.gif", Images.Gif(2, 2, palette, first, second));
             var host = Play.Editing(game, "type 编号 1", "click 选择");
 
             var tex = Sprite("UICustomizer_Background").sprite.texture;

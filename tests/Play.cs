@@ -19,6 +19,13 @@ namespace UICustomizer.Tests
         public static string ScenesFolder(string game) { return Path.Combine(game, "BepInEx", "config", "UICustomizer", "scenes"); }
         public static string BackgroundsFolder(string game) { return Path.Combine(game, "BepInEx", "config", "UICustomizer", "backgrounds"); }
 
+        /// <summary>Puts a picture into the game folder's backgrounds/, as a player copies one in.</summary>
+        public static void AddBackground(string game, string file, byte[] data)
+        {
+            Directory.CreateDirectory(BackgroundsFolder(game));
+            File.WriteAllBytes(Path.Combine(BackgroundsFolder(game), file), data);
+        }
+
         /// <summary>Starts a new game and opens the editor; the cache of an earlier test's game is dropped.</summary>
         public static GameHost Editing(string game, params string[] commands)
         {
