@@ -138,6 +138,7 @@ namespace InscryptionUICustomizer
         // 重新从磁盘读取该场景的配置（覆盖时必须用）。元素列表由 LoadElements 从 .elements.txt 读取。
         public static void Reload(string scene)
         {
+            if (string.IsNullOrEmpty(scene)) scene = "unknown";
             // Dropping the cache entry forces Get to read disk; references callers still hold to
             // the old instance stop being the cached one and their unsaved changes are not kept.
             Cache.Remove(scene);
