@@ -238,8 +238,7 @@ namespace InscryptionUICustomizer
                 }
                 else
                 {
-                    // 未知块：不要把不可靠的 blockType 当长度减掉，直接跳过 1 字节避免乱跳
-                    r.Skip(1);
+                    // 未知块：不要把不可靠的 blockType 当长度减掉；这 1 字节已读过，直接继续避免乱跳
                     continue;
                 }
             }
