@@ -482,6 +482,10 @@ namespace InscryptionUICustomizer
                 if (graphics[i] != null)
                     graphics[i].color = graphicOriginalColors[i];
             }
+            // The blink that a tint stopped starts again once the tint is gone.
+            if (tintApplied && blinkEffects != null)
+                foreach (var b in blinkEffects)
+                    if (b != null && b.enabled) try { b.SetBlinkingEnabled(true); } catch { }
         }
 
         private static Color Multiply(Color a, Color b)
