@@ -1486,38 +1486,38 @@ namespace InscryptionUICustomizer
         }
 
         /// <summary>
-        /// Hit-tests only x and y against each active target's visual bounds. A higher image
-        /// sorting order wins, then a higher canvas order, then the smaller area. For example, with
-        /// equal orders and areas 4 and 1, the area-1 target is picked.
+        /// Hit-tests only x and y against each active target's visual bounds. A higher sorting
+        /// layer wins, then a higher sorting order, then the smaller area. For example, with
+        /// equal layers, orders and areas 4 and 1, the area-1 target is picked.
         /// </summary>
         private MenuTarget FindTargetUnderPointer(Vector3 world)
         {
             MenuTarget best = null;
             float bestArea = float.MaxValue;
-            int bestImgOrder = int.MinValue;
-            int bestCanOrder = int.MinValue;
+            int bestLayerIndex = int.MinValue;
+            int bestOrder = int.MinValue;
             for (int i = 0; i < targets.Count; i++)
             {
                 MenuTarget t = targets[i];
                 if (t == null || !t.Active) continue;
                 Bounds b = t.GetVisualBounds();
                 if (world.x < b.min.x || world.x > b.max.x || world.y < b.min.y || world.y > b.max.y) continue;
-                int imgOrder;
-                int canOrder;
-                t.GetTopSorting(out imgOrder, out canOrder);
+                int layerIndex;
+                int order;
+                t.GetTopSorting(out layerIndex, out order);
                 float area = b.size.x * b.size.y;
                 bool better;
                 if (best == null) better = true;
-                else if (imgOrder > bestImgOrder) better = true;
-                else if (imgOrder == bestImgOrder && canOrder > bestCanOrder) better = true;
-                else if (imgOrder == bestImgOrder && canOrder == bestCanOrder) better = area < bestArea;
+                else if (layerIndex > bestLayerIndex) better = true;
+                else if (layerIndex == bestLayerIndex && order > bestOrder) better = true;
+                else if (layerIndex == bestLayerIndex && order == bestOrder) better = area < bestArea;
                 else better = false;
                 if (better)
                 {
                     best = t;
                     bestArea = area;
-                    bestImgOrder = imgOrder;
-                    bestCanOrder = canOrder;
+                    bestLayerIndex = layerIndex;
+                    bestOrder = order;
                 }
             }
             return best;
