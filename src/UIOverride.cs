@@ -189,9 +189,9 @@ namespace InscryptionUICustomizer
                 // A fixed size is given in world units and divided by the collider's world scale
                 // to get a local size. For example, a fixed width of 2 with lossy x of 4 gives a
                 // local width of 0.5. Otherwise the original is multiplied, so 1.5 × hw 2 gives 3.
-                float fixedWidth = state.hasFixedHitboxWidth ? state.fixedHitboxWidth / sx : boxOriginalSizes[i].x * w;
-                float fixedHeight = state.hasFixedHitboxHeight ? state.fixedHitboxHeight / sy : boxOriginalSizes[i].y * h;
-                Vector2 targetSize = new Vector2(fixedWidth, fixedHeight);
+                float targetWidth = state.hasFixedHitboxWidth ? state.fixedHitboxWidth / sx : boxOriginalSizes[i].x * w;
+                float targetHeight = state.hasFixedHitboxHeight ? state.fixedHitboxHeight / sy : boxOriginalSizes[i].y * h;
+                Vector2 targetSize = new Vector2(targetWidth, targetHeight);
                 if ((col.size - targetSize).sqrMagnitude > 0.0000001f)
                 {
                     col.size = targetSize;
