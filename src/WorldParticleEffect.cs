@@ -156,7 +156,7 @@ namespace InscryptionUICustomizer
                 c.a = baseColor.a * pulse * 0.85f;
                 p.sr.color = c;
 
-                float s = p.size * (0.75f + 0.5f * Mathf.Sin(t * Mathf.PI));
+                float s = p.size * (0.75f + 0.5f * pulse);
                 p.go.transform.localScale = new Vector3(s, s, 1f);
             }
         }
