@@ -279,10 +279,8 @@ namespace InscryptionUICustomizer
         /// <summary>Sorting layer index this target draws on (higher = in front).</summary>
         public int GetSortingLayerIndex()
         {
-            // These starting values are always overwritten by GetTopSorting, which reports 0 when
-            // it finds no sprite or canvas.
-            var idx = -1;
-            var order = int.MinValue;
+            int idx;
+            int order;
             GetTopSorting(out idx, out order);
             return idx;
         }
