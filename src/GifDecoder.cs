@@ -129,7 +129,7 @@ namespace InscryptionUICustomizer
                 else if (blockType == 0x2C)
                 {
                     // 图像描述符
-                    // 1) 处理上一帧的 dispose
+                    // 处理上一帧的 dispose
                     if (prevDisposal == 2)
                     {
                         // Disposal 2 clears to transparent zero rather than a background colour,
