@@ -142,7 +142,7 @@ namespace InscryptionUICustomizer
 
             // Title strip spans from 8 to 42 units below the panel top; the scroll area starts
             // below it.
-            Text title = MakeText("Title", panel, "界面自定义 v12    F8 关闭", 20, TextAnchor.MiddleLeft);
+            Text title = MakeText("Title", panel, "界面自定义 " + UICustomizerPlugin.BuildStamp + "    F8 关闭", 20, TextAnchor.MiddleLeft);
             RectTransform titleRect = title.rectTransform;
             titleRect.anchorMin = new Vector2(0f, 1f);
             titleRect.anchorMax = new Vector2(1f, 1f);
